@@ -165,7 +165,7 @@ namespace Saver
         {
             get
             {
-                return false;
+                return CFG.Environment.ToUpper() == LOCAL_ENVIRONMENT_NAME;
             }
         }
     }
