@@ -126,9 +126,8 @@ namespace Saver
                 {
                     if (rkTarget != null)
                     {
-                        // If the key exists but the value does not, this returns an empty string,
-                        // not ErrorDefault.
-                        return String.Format("{0}", rkTarget.GetValue(sKey));
+                        // A missing value returns ErrorDefault as well.
+                        return String.Format("{0}", rkTarget.GetValue(sKey, ErrorDefault));
                     }
                 }
             }
