@@ -18,7 +18,7 @@ namespace Saver
         {
             if (ex != null)
             {
-                Write(EventLogEntryType.Error, ex.ToString());
+                Write(EventLogEntryType.Error, "{0}", ex.ToString());
             }
         }
         public static void WriteError(string txt, params object[] args)
@@ -37,7 +37,8 @@ namespace Saver
             try
             {
                 // txt is a composite format string. Braces without matching args make Format
-                // throw, and then Trace gets the exception instead of the message.
+                // throw, and then Trace gets the exception instead of the message, so
+                // WriteError(Exception) passes the exception's text as an argument.
                 string fullmsg = string.Format(txt, args);
 
                 string SourceApp = SOURCE_APP;
