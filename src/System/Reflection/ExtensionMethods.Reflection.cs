@@ -15,7 +15,7 @@ namespace System.Reflection
 
             // Only attributes assignable to T come back. When several match, the first one
             // returned wins, and a null property yields errorDefault.
-            var attrs = pi.GetCustomAttributes(typeof(T), inherit);
+            var attrs = Attribute.GetCustomAttributes(pi, typeof(T), inherit);
             if (attrs == null || attrs.Length == 0) { return errorDefault; }
 
             var ret = attrs[0] as T;
