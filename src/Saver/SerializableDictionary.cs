@@ -50,8 +50,10 @@ namespace Saver
                 return;
             }
 
+            // An empty dictionary is written as <r />, which has no end element.
+            bool rootWasEmpty = reader.IsEmptyElement;
             reader.ReadStartElement(ROOT);
-            while (reader.NodeType != XmlNodeType.EndElement)
+            while (!rootWasEmpty && reader.NodeType != XmlNodeType.EndElement)
             {
                 reader.ReadStartElement(ELEMENT);
 
@@ -66,7 +68,10 @@ namespace Saver
                 reader.ReadEndElement();
                 reader.MoveToContent();
             }
-            reader.ReadEndElement();
+            if (!rootWasEmpty)
+            {
+                reader.ReadEndElement();
+            }
             reader.Read();
         }
 
