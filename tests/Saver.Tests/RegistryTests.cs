@@ -90,7 +90,7 @@ namespace Saver.Tests
             RegSave.LoadRegSaveProperties(loaded, "Custom", null);
             Assert.Equal(7, loaded.Count);
             Assert.Null(loaded.Name);
-            Assert.Empty(RegistryAccess.GetSubKeyNames(typeof(Settings).FullName));
+            Assert.Equal("none", RegistryAccess.Get("Count", typeof(Settings).FullName, "none"));
         }
 
         [Fact]
