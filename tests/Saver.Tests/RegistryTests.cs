@@ -142,6 +142,13 @@ namespace Saver.Tests
             RegistryAccess.Reset(COMPANY);
             RegistryAccess.Set("B", "2");
             Assert.Equal("2", new RegistryAccessor(COMPANY).Get("B"));
+
+            // The default root is not the tests' own, so its app key is deleted before asserting.
+            RegistryAccess.Reset();
+            RegistryAccess.Set("C", "3");
+            var value = new RegistryAccessor().Get("C");
+            RegistryAccess.DeleteKey();
+            Assert.Equal("3", value);
         }
 
         [Fact]
