@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Xml.Serialization;
 using Saver;
 using Xunit;
 
@@ -15,6 +16,12 @@ namespace Saver.Tests
         [PropOrder(1)]
         public string A { get; set; }
         public string C { get; set; }
+    }
+
+    public class Wrapper
+    {
+        public SerializableDictionary<string, string> Dict { get; set; }
+        public string After { get; set; }
     }
 
     public class ConversionTests
@@ -44,6 +51,14 @@ namespace Saver.Tests
             Assert.Equal(dict, SerializableDictionary<string, string>.Deserialize(dict.Serialize()));
             Assert.Empty(SerializableDictionary<string, string>.Deserialize(
                 new SerializableDictionary<string, string>().Serialize()));
+
+            // Inside a wrapper element the empty dictionary must not consume the parent's end element.
+            var serializer = new XmlSerializer(typeof(Wrapper));
+            var xml = new StringWriter();
+            serializer.Serialize(xml, new Wrapper() { Dict = new SerializableDictionary<string, string>(), After = "x" });
+            var wrapper = (Wrapper)serializer.Deserialize(new StringReader(xml.ToString()));
+            Assert.Empty(wrapper.Dict);
+            Assert.Equal("x", wrapper.After);
 
             var file = Path.GetTempFileName();
             try
