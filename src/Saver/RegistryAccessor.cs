@@ -203,8 +203,16 @@ namespace Saver
                 else
                 {
                     // SetValue picks the registry kind from the .NET type, e.g. int as DWORD and
-                    // string as REG_SZ. Its exceptions reach the caller.
-                    regKey.SetValue(sKey, sValue);
+                    // string as REG_SZ. Its exceptions reach the caller after the key is closed.
+                    try
+                    {
+                        regKey.SetValue(sKey, sValue);
+                    }
+                    catch
+                    {
+                        regKey.Close();
+                        throw;
+                    }
                 }
             }
 
