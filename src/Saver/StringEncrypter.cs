@@ -15,7 +15,7 @@ namespace Saver
         {
             if (plainText.StartsWith(EncodedPrefix))
 			{
-                throw new ArgumentException("Encrypted text cannot beging with the reserved phrase \"{0}\".", EncodedPrefix);
+                throw new ArgumentException(string.Format("Encrypted text cannot beging with the reserved phrase \"{0}\".", EncodedPrefix));
 			}
 
             return StringEncrypt(EncodedPrefix + plainText, Key);
