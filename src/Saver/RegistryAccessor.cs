@@ -318,7 +318,7 @@ namespace Saver
         {
             // Activator.CreateInstance<T> throws MissingMethodException if T has no public
             // parameterless constructor.
-            T ret = (T)Activator.CreateInstance<T>();
+            T ret = Activator.CreateInstance<T>();
             this.LoadPublicProperties(ret, SubPath);
             return ret;
         }

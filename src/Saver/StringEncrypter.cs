@@ -223,7 +223,7 @@ namespace Saver
                 var sw = new StringBuilder();
                 foreach (var b in bIn) 
                 {
-                    sw.Append(((int)b).ToString().PadLeft(3, '0')); 
+                    sw.Append(b.ToString().PadLeft(3, '0')); 
                 }
 
                 string ret = sw.ToString();
