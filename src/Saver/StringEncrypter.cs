@@ -122,9 +122,7 @@ namespace Saver
                 var msDecrypt = new MemoryStream(Encoded);
                 var csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read);
 
-                byte[] ResOfBytes = new byte[Encoded.Length];
-
-                ResOfBytes = ReadFully(csDecrypt, Encoded.Length);
+                byte[] ResOfBytes = ReadFully(csDecrypt, Encoded.Length);
 
                 try
                 {
