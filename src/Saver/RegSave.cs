@@ -114,7 +114,7 @@ namespace Saver
 
                     if (writable && (acc != ReadWriteFlag.Write && acc != ReadWriteFlag.Both))
                     {
-                        return false; ;
+                        return false;
                     }
 
                     return true;
