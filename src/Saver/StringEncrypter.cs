@@ -218,13 +218,13 @@ namespace Saver
         {
             try
             {
-                var sw = new StringBuilder();
+                var sb = new StringBuilder();
                 foreach (var b in bIn) 
                 {
-                    sw.Append(b.ToString().PadLeft(3, '0')); 
+                    sb.Append(b.ToString().PadLeft(3, '0')); 
                 }
 
-                string ret = sw.ToString();
+                string ret = sb.ToString();
                 
                 for (int i = 97; i <= 122; i++) { ret = ret.Replace(i.ToString(), ((char)i).ToString()); }
                 for (int i = 65; i <= 90;  i++) { ret = ret.Replace(i.ToString(), ((char)i).ToString()); }
